@@ -1,0 +1,94 @@
+using System;
+using System.Runtime.InteropServices;
+
+
+namespace Fenbeno.RTBBLib.Wrapper
+{
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct APIInfo
+    {
+        public string Name;
+        public int Version;
+        public int APILevel;
+    };
+
+	public class APIHelper : IDisposable
+	// class helper is a wrapper to all api implementation
+	{
+		
+		public APIHelper(){}
+
+		public static int GetCoreLibVer()
+		{
+			return (int)NativeMethods.GetRTBridgeBoardCoreLibVersion();
+		}
+		
+		/// <summary>
+		/// Returns an empty string when the native call returns null. Otherwise it returns a
+		/// managed copy of the ANSI text; the native pointer is not freed here.
+		/// </summary>
+		public static unsafe string ConvertErrorMsg(int nErrCode)
+		{
+			sbyte* msg = NativeMethods.Result2String(nErrCode);
+			if(msg != null)
+				return Marshal.PtrToStringAnsi((IntPtr)msg);
+			else
+                return "";
+		}
+		
+		/// <summary>
+		/// The list ends at the first entry whose name is null. Example: three named entries
+		/// followed by a null-named entry give count 3. A null list gives an empty array. The
+		/// method always returns 0.
+		/// </summary>
+		public static unsafe int GetAPIList(out APIInfo[] list)
+		{
+			int i;
+			rtbb_api_info_t* p;
+			int count = 0;
+		
+			p = NativeMethods.GetRTBBAPIList();
+			if (p != null)
+				while (p->name != null) {
+					count++;
+					p++;
+					if (p == null)
+						break;
+				}
+		
+			// Both passes assume the native call returns the same list each time.
+			rtbb_api_info_t* t = NativeMethods.GetRTBBAPIList();
+		
+			list = new APIInfo[count];
+			for (i = 0, p = &t[i]; i < count; i++)
+			{
+				list[i].APILevel = p->APILevel;
+				list[i].Name = Marshal.PtrToStringAnsi((IntPtr)p->name);
+				list[i].Version = p->ver;
+				p++;
+			}
+			return 0;
+		}
+
+		public static int CheckBridgeboardUtilitiesVersion()
+		{
+			return (NativeMethods.CheckBridgeboardUtilitiesVersion());
+		}
+
+		public static int GetBridgebaordUtilitiesVersion()
+		{
+			return (NativeMethods.GetBridgeboardUtilitiesVersion());
+		}
+	
+		protected virtual void Dispose(bool disposing)
+		{
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	
+	}	// Class	APIHelper
+}
