@@ -170,12 +170,12 @@ namespace Fenbeno.RTBBLib
         private Wrapper.Enumerator enumerator;
 
         /// <summary>
-        /// index selects from the filtered list for the board info, and the same index is passed to
-        /// the wrapper's ConnectTo.
+        /// index selects from the filtered list for the board info, and that board's own index is
+        /// passed to the wrapper's ConnectTo.
         /// </summary>
         internal Bridgeboard ConnectTo(int index)
         {
-            return new Bridgeboard(enumerator.ConnectTo(index), bridgeboardInfos[index]);
+            return new Bridgeboard(enumerator.ConnectTo(bridgeboardInfos[index].IndexOfDevice), bridgeboardInfos[index]);
         }
 
         /// <summary>

@@ -512,8 +512,9 @@ namespace Fenbeno.RTBBLib
                 wrapperype[i].sTrans.nAddr = packs[i].Trans.Addr;
                 wrapperype[i].sTrans.nAddrSize = packs[i].Trans.AddrSize;
                 wrapperype[i].sTrans.nDataLength = packs[i].Trans.DataLength;
-                // This copies all 16 bytes. It relies on the wrapper's data array having at least
-                // 16 elements.
+                // A fresh struct array holds null data, so each element gets its 16-byte array
+                // before all 16 bytes are copied.
+                wrapperype[i].sTrans.data = new byte[16];
                 packs[i].Trans.Data.CopyTo(wrapperype[i].sTrans.data, 0);
             }
             Status = boardref.bridgeboard.SPMIMultiRW(BusIndex, ref wrapperype);

@@ -128,6 +128,7 @@ namespace Fenbeno.RTBBLib
         /// </summary>
         private void Init()
         {
+            bridgeboard.Detached += DettachHandler;
             for (int i = 0; i < info.I2CCount; i++)
             {
                 i2cs.Add(new I2C(this, i));

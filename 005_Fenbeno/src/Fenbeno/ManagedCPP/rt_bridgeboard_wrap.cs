@@ -101,6 +101,7 @@ namespace Fenbeno.RTBBLib.Wrapper
 				NativeMethods.delete(m_pBoardInfo, 88u);
 				m_pBoardInfo = null;
 			}
+			FinializeCore();
 			// Keeps this object reachable until the native calls above return, so it cannot be
 			// finalized while they are running.
 			GC.KeepAlive(this);
@@ -110,7 +111,7 @@ namespace Fenbeno.RTBBLib.Wrapper
 		/// Copies the cached info by value. wrapperBoardInfo must be non-null here, since it is
 		/// dereferenced with no check.
 		/// </summary>
-		public unsafe void GetBridgeInfo(out BridgeboardInfo info)
+		public unsafe void GetBridgeInfo(ref BridgeboardInfo info)
 		{
 			info = *wrapperBoardInfo;
 		}

@@ -78,7 +78,7 @@ namespace Fenbeno.RTBBLib.Wrapper
 			}
 		}
 
-		public unsafe bool GetBridgeInfo(int nIndex, out BridgeboardInfo info)
+		public unsafe bool GetBridgeInfo(int nIndex, ref BridgeboardInfo info)
 		{
 			bool boolRes = NativeMethods.RTBBGetDeviceInfo(m_Instance, nIndex, out info);
 			GC.KeepAlive(this);
@@ -126,7 +126,7 @@ namespace Fenbeno.RTBBLib.Wrapper
 			}
 		}
 
-		public unsafe bool GetIsoBoardInfo(int nIndex, out IsoboardInfo info)
+		public unsafe bool GetIsoBoardInfo(int nIndex, ref IsoboardInfo info)
 		{
 			bool boolRes = NativeMethods.RTIsoBoard_GetInfo(m_Instance, nIndex, out info);
 			GC.KeepAlive(this);

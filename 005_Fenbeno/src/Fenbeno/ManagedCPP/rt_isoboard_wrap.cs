@@ -76,7 +76,7 @@ namespace Fenbeno.RTBBLib.Wrapper
 		/// m_pIsoBoardInfo must be non-null. The pointers copied into info refer to memory that
 		/// Finialize frees, so read them before disposing this board.
 		/// </summary>
-		public unsafe void GetIsoBoardInfo(out IsoboardInfo info)
+		public unsafe void GetIsoBoardInfo(ref IsoboardInfo info)
 		{
 			info.VendorName = (IntPtr)m_pIsoBoardInfo->sVendorName;
 			info.ControllerName = (IntPtr)m_pIsoBoardInfo->sNameOfIC;

@@ -57,6 +57,10 @@ namespace Fenbeno.RTBBLib.Wrapper
 		/// codes run from -1 to -45, giving 45. Adding a code means updating it.
 		/// </summary>
 		_RT_BB_ERROR_NUMBER				= 45,
+		// The names Fenbeno.RTBBLib uses (as ReturnErrorCode).
+		RT_BB_SUCCESS					= _RT_BB_SUCCESS,
+		RT_BB_BAD_PARAMETER				= _RT_BB_BAD_PARAMETER,
+		RT_BB_NO_DATA					= _RT_BB_NO_DATA,
 	};
 	/// <summary>
 	/// Each value has one bit set, from I2C = 1 up to ADC = 128, and they can be combined with OR.

@@ -79,6 +79,15 @@ namespace Fenbeno.RTBBLib.Wrapper
 		{
 			return (NativeMethods.GetBridgeboardUtilitiesVersion());
 		}
+
+		/// <summary>
+		/// The wrapper assembly's version, e.g. "1.0.0.0". Always returns 0.
+		/// </summary>
+		public static int GetWrapperVersion(out string version)
+		{
+			version = typeof(APIHelper).Assembly.GetName().Version.ToString();
+			return 0;
+		}
 	
 		protected virtual void Dispose(bool disposing)
 		{

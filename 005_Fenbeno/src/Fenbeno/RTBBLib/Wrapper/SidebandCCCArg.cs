@@ -21,12 +21,14 @@ namespace Fenbeno.RTBBLib.Wrapper
 
         [FieldOffset(0)] public byte devCtrlB0;
         [FieldOffset(1)] public byte devCtrlB1;
-        [FieldOffset(2)] [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)] public byte[] payload;
+        // The arrays are references, which may not overlap other fields or sit off pointer
+        // alignment (the type would fail to load), so they live after the union's bytes.
+        [FieldOffset(8)] [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)] public byte[] payload;
         [FieldOffset(6)] public byte payloadLen;
 
         [FieldOffset(2)] public byte devCtrl1AdrOfs;
         [FieldOffset(3)] public byte devCtrl1DataLen;
-        [FieldOffset(4)] [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)] public byte[] devCtrl1Data;
+        [FieldOffset(16)] [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)] public byte[] devCtrl1Data;
 
         /// <summary>
         /// Copies 20 bytes from native memory: two control bytes, the address offset, the length,
