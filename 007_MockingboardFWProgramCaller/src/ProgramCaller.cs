@@ -112,7 +112,7 @@ namespace MockingboardFWProgramCaller
                 
                 // A wrong version format is only logged; Refresh still returns Success with this
                 // fwInfo.
-                if (fwInfo.ParsingError == ParsingError.FormatWrong)
+                if (fwInfo.ParsingError == ParsingError.InvalidVersionFormat)
                 {
                     logger.Information($"Found invalid standard fw version format. raw fw version value: \"{bb.BridgeboardInfo.FirmwareInfo}\".");
                 }
@@ -204,7 +204,7 @@ namespace MockingboardFWProgramCaller
             {
                 MainParser parser = new MainParser(logger);
 
-                bb.CFW.Transact(ref cmd, ref inBuff, ref outBuff);
+                bb.CFW.Transact(ref cmd, inBuff, out outBuff);
                 // Any failure here, including an outBuff left null, is caught below and returned
                 // as UnknownErr.
                 fwInfo = parser.Parse(outBuff.ToList());
@@ -317,7 +317,9 @@ namespace MockingboardFWProgramCaller
             // ProgramConsoleError.
             if (process.ExitCode != 0)
             {
-                ProgramConsoleError programConsoleError = new ProgramConsoleError(process.ExitCode);
+                // Mono on Unix keeps only the low byte of an exit code; widen it back to the downloader's code.
+                int exitCode = ProgramConsoleError.KnownErrors.Keys.FirstOrDefault(k => Environment.OSVersion.Platform == PlatformID.Unix && (k & 0xff) == process.ExitCode);
+                ProgramConsoleError programConsoleError = new ProgramConsoleError(exitCode != 0 ? exitCode : process.ExitCode);
 
                 logger.Error(errPrefix + ": program console error, \"" + programConsoleError.ErrorString + "\"");
                 return (ProgramCallerErr.ProgramConsoleErr, null, programConsoleError);

@@ -3,7 +3,7 @@ using System.Windows;
 
 namespace Mockingboard_FW_Selector
 {
-    public class App : Application
+    public partial class App : Application
     {
         protected override void OnStartup(StartupEventArgs e)
         {

@@ -315,7 +315,7 @@ namespace Mockingboard_FW_Selector
         public FWDownloaderViewModel()
         {
             string logPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Fenbeno", "MockingboardFWSelector", "Log");
-            Logger = new RTLogger.RTLogger("MockingboardFWSelector", LogLevel.DEBUG | LogLevel.INFO | LogLevel.WARN | LogLevel.ERROR | LogLevel.CRITICAL, LogOption.FILE | LogOption.BACKUP | LogOption.RAMLOG);
+            Logger = new RTLogger.RTLogger("MockingboardFWSelector", LogLevel.All, LogOption.All);
             Logger.Initialize(logPath, "Log_", true);
 
             caller = new ProgramCaller(Logger);
@@ -363,13 +363,13 @@ namespace Mockingboard_FW_Selector
                 SelectedFWInfoViewModel = FilteredFWInfoViewModels[0];
             }
 
-            // BindingPath names FWInfo properties, while the row view models expose Column0 to
-            // Column2; the header text and the button column are the parts the selector acts on.
+            // BindingPath names the row view model's property (Column0 to Column2) that the page binds
+            // each text cell to; the header text and the button column are the parts the selector acts on.
             Columns = new ObservableCollection<DataGridColumnInfo>
             {
-                new DataGridColumnInfo { Header = "Category", BindingPath = "FWCategory" },
-                new DataGridColumnInfo { Header = "Format"  , BindingPath = "FWFormat" },
-                new DataGridColumnInfo { Header = "Version" , BindingPath = "FWVersion" },
+                new DataGridColumnInfo { Header = "Category", BindingPath = "Column0" },
+                new DataGridColumnInfo { Header = "Format"  , BindingPath = "Column1" },
+                new DataGridColumnInfo { Header = "Version" , BindingPath = "Column2" },
                 new DataGridColumnInfo { Header = ""        , BindingPath = "DownloadCommand", IsButtonColumn = true }
             };
 

@@ -6,7 +6,7 @@ namespace Mockingboard_FW_Selector
     /// <summary>
     /// Represents a MockingboardBin file data core
     /// </summary>
-    public class FWInfo: IFWInfo
+    public class FWInfo
     { 
         /// <summary>
         /// Plain data holder filled once per parsed file; ParsingError holds the parser's result

@@ -14,7 +14,7 @@ namespace MockingboardFWProgramCaller.Interfaces
          * 1. NoMockingboardFound // bridgeboard, fwInfo must be null
          * ... refer to ProgramCallerErr enum definition
          */
-        (ProgramCallerErr, BridgeboardException, Bridgeboard, IFWInfo) Refresh();
+        (ProgramCallerErr code, BridgeboardException bbEx, Bridgeboard bb, IFWInfo fwInfo) Refresh();
      
         /*
          * Function: Program
@@ -26,7 +26,7 @@ namespace MockingboardFWProgramCaller.Interfaces
          * 1. FileNotFound // ProgramConsoleError must be null
          * ... refer to ProgramCallerErr enum definition
          */
-        (ProgramCallerErr, BridgeboardException, ProgramConsoleError) Program(Bridgeboard bb, string binFilePath);
+        (ProgramCallerErr code, BridgeboardException bbEx, ProgramConsoleError pcEx) Program(Bridgeboard bb, string binFilePath);
     }
     /// <summary>
     /// Success must stay 0; the other values are distinct failure reasons, and their numbers follow
@@ -45,6 +45,7 @@ namespace MockingboardFWProgramCaller.Interfaces
         CallProcessFail,
         InvalidBinFilePath,
         UnknownProgramConsoleCmd,
-        FileNotFound
+        FileNotFound,
+        HandleUninitialized
     }
 }
