@@ -179,7 +179,17 @@ public static unsafe partial class NativeMethods
 		Snapshot s = e == null ? null : FindSnapshot(e->Id);
 		if (s == null || index < 0 || index >= s.Infos.Length)
 			return false;
-		var d = (BRIDGEDEVICEINFO*)s.Infos[index];
+		info = RTBBInfoOf((BRIDGEDEVICEINFO*)s.Infos[index]);
+		return true;
+	}
+
+	/// <summary>
+	/// The wrapper's form of a device info block: the block's own strings, its numbers, and
+	/// OriginalInfo pointing at the block.
+	/// </summary>
+	public static BridgeboardInfo RTBBInfoOf(BRIDGEDEVICEINFO* d)
+	{
+		BridgeboardInfo info = default(BridgeboardInfo);
 		info.VendorName = (IntPtr)d->sVendorName;
 		info.ControllerName = (IntPtr)d->sNameOfIC;
 		info.LibraryName = (IntPtr)d->sLibName;
@@ -201,7 +211,7 @@ public static unsafe partial class NativeMethods
 		info.GSMWCount = d->nGSMWCount;
 		info.OriginalInfo = d;
 		info.SerialNumber = d->uiDevSN;
-		return true;
+		return info;
 	}
 
 	/// <summary>
@@ -286,18 +296,26 @@ public static unsafe partial class NativeMethods
 	private static Timer watcher;
 	private static readonly object watching = new object();
 
+	/// <summary>
+	/// Fresh board state for the section of the boards file with this kind and device path, or null
+	/// when the file has none.
+	/// </summary>
+	private static SimBoard InFile(string kind, string path)
+	{
+		return path == null ? null : SimBoard.Load(kind).FirstOrDefault(x => x.Get("DevicePath") == path);
+	}
+
 	private static bool Present(SimBoard b)
 	{
-		string path = b.Get("DevicePath");
-		return path != null && SimBoard.Load(b.Kind).Any(x => x.Get("DevicePath") == path);
+		return InFile(b.Kind, b.Get("DevicePath")) != null;
 	}
 
 	/// <summary>
-	/// Fresh board state for the section of the boards file with this kind and device path.
+	/// Connects the board of this kind and device path; 0 when it is not in the boards file.
 	/// </summary>
 	private static int Open(string kind, string path)
 	{
-		SimBoard b = path == null ? null : SimBoard.Load(kind).FirstOrDefault(x => x.Get("DevicePath") == path);
+		SimBoard b = InFile(kind, path);
 		if (b == null)
 			return 0;
 		int id = SimBoard.Register(b);
@@ -595,9 +613,7 @@ public static unsafe partial class NativeMethods
 		string name = b.Get("CFWVendor", "");
 		if (name.Length >= size)
 			return SimBoard.RT_BB_BUFFER_OVERFLOW;
-		for (int i = 0; i < name.Length; i++)
-			vendor[i] = (sbyte)name[i];
-		vendor[name.Length] = 0;
+		SimBoard.PutName(name, vendor, size);
 		return SimBoard.RT_BB_SUCCESS;
 	}
 

@@ -2,15 +2,7 @@
 // board's latched pins (SimBoard.GPIO.cs). Booleans travel as int (0 / 1).
 public static unsafe partial class NativeMethods
 {
-	private static SimBoard.GpioPin GpioOf(IRTBridgeBoard* board, int pin, out int rc)
-	{
-		SimBoard b = SimBoard.Of(board);
-		rc = SimBoard.Check(b);
-		SimBoard.GpioPin p = rc == 0 ? b.Gpio(pin) : null;
-		if (rc == 0 && p == null)
-			rc = SimBoard.RT_BB_BAD_PARAMETER;
-		return p;
-	}
+	private static SimBoard.GpioPin GpioOf(IRTBridgeBoard* board, int pin, out int rc) => SimBoard.PartOf(board, pin, (b, i) => b.Gpio(i), out rc);
 
 	/// <summary>
 	/// The pin count, or an error.

@@ -15,15 +15,7 @@ public unsafe struct i3c_transfer_item
 
 public static unsafe partial class NativeMethods
 {
-	private static SimBoard.I3CBus I3COf(IRTBridgeBoard* board, int bus, out int rc)
-	{
-		SimBoard b = SimBoard.Of(board);
-		rc = SimBoard.Check(b);
-		SimBoard.I3CBus s = rc == 0 ? b.I3CBusOf(bus) : null;
-		if (rc == 0 && s == null)
-			rc = SimBoard.RT_BB_BAD_PARAMETER;
-		return s;
-	}
+	private static SimBoard.I3CBus I3COf(IRTBridgeBoard* board, int bus, out int rc) => SimBoard.PartOf(board, bus, (b, i) => b.I3CBusOf(i), out rc);
 
 	/// <summary>
 	/// Moves len bytes between data and slave slv of the bus: cmdLen (0 to 2) bytes of cmd set the
@@ -33,15 +25,9 @@ public static unsafe partial class NativeMethods
 	{
 		if (I3COf(board, bus, out int rc) == null)
 			return rc;
-		if (len < 0 || cmdLen < 0 || cmdLen > 2)
+		if (cmdLen > 2)
 			return SimBoard.RT_BB_BAD_PARAMETER;
-		byte[] tmp = new byte[len];
-		for (int i = 0; i < len && !read; i++)
-			tmp[i] = data[i];
-		rc = SimBoard.Of(board).Transfer(bus, slv, (int)cmd, cmdLen, tmp, 0, len, read);
-		for (int i = 0; i < len && read && rc == 0; i++)
-			data[i] = tmp[i];
-		return rc;
+		return SimBoard.Of(board).I2CTransfer(bus, slv, (int)cmd, cmdLen, data, len, read);
 	}
 
 	/// <summary>

@@ -3,15 +3,7 @@
 // must be one of the bus's chip-select pins.
 public static unsafe partial class NativeMethods
 {
-	private static SimBoard.SpiBus SpiOf(IRTBridgeBoard* board, int bus, out int rc)
-	{
-		SimBoard b = SimBoard.Of(board);
-		rc = SimBoard.Check(b);
-		SimBoard.SpiBus s = rc == 0 ? b.Spi(bus) : null;
-		if (rc == 0 && s == null)
-			rc = SimBoard.RT_BB_BAD_PARAMETER;
-		return s;
-	}
+	private static SimBoard.SpiBus SpiOf(IRTBridgeBoard* board, int bus, out int rc) => SimBoard.PartOf(board, bus, (b, i) => b.Spi(i), out rc);
 
 	public static int SPIGetFrequencyCapability(IRTBridgeBoard* board, int bus, int* caps, int* maxFreq)
 	{

@@ -35,15 +35,7 @@ public struct __SPMIIRQSLOT
 
 public static unsafe partial class NativeMethods
 {
-	private static SimBoard.SpmiBus SpmiOf(IRTBridgeBoard* board, int bus, out int rc)
-	{
-		SimBoard b = SimBoard.Of(board);
-		rc = SimBoard.Check(b);
-		SimBoard.SpmiBus s = rc == 0 ? b.Spmi(bus) : null;
-		if (rc == 0 && s == null)
-			rc = SimBoard.RT_BB_BAD_PARAMETER;
-		return s;
-	}
+	private static SimBoard.SpmiBus SpmiOf(IRTBridgeBoard* board, int bus, out int rc) => SimBoard.PartOf(board, bus, (b, i) => b.Spmi(i), out rc);
 
 	/// <summary>
 	/// Moves length (1 to maxLength) bytes between data and a slave's registers from addr on.

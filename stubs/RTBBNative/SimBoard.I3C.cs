@@ -59,9 +59,9 @@ public partial class SimBoard
 				s.Targets[adr] = new I3CTarget { StaticAddress = adr, DynamicAddress = adr };
 			foreach (string ibi in (Get("SidebandIbi." + bus) ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
 			{
-				string hex = ibi.Replace(" ", "");
-				if (hex.Length >= 2)
-					s.Ibis.Add(Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray());
+				byte[] bytes = ParseHex(ibi);
+				if (bytes.Length > 0)
+					s.Ibis.Add(bytes);
 			}
 		}
 		return s;

@@ -124,13 +124,7 @@ public partial class SimBoard
 			return RT_BB_BAD_PARAMETER;
 		if (!s.Slaves.TryGetValue(slaveId, out Slave sl))
 			return RT_BB_NO_ACK;
-		for (int i = 0; i < len; i++)
-		{
-			if (read)
-				data[i] = sl.Mem[(addr + i) & 0xFFFF];
-			else
-				sl.Mem[(addr + i) & 0xFFFF] = data[i];
-		}
+		sl.Move(addr, data, 0, len, read);
 		return RT_BB_SUCCESS;
 	}
 }

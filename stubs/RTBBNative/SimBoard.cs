@@ -115,7 +115,12 @@ public partial class SimBoard
 	/// </summary>
 	public byte[] GetBytes(string key)
 	{
-		string v = (Get(key) ?? "").Replace(" ", "").Replace("-", "");
+		return ParseHex(Get(key));
+	}
+
+	public static byte[] ParseHex(string text)
+	{
+		string v = (text ?? "").Replace(" ", "").Replace("-", "");
 		var bytes = new byte[v.Length / 2];
 		for (int i = 0; i < bytes.Length; i++)
 			bytes[i] = byte.Parse(v.Substring(i * 2, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
@@ -171,6 +176,20 @@ public partial class SimBoard
 			return RT_BB_HARDWARE_NOT_FOUND;
 		return board.Attached ? RT_BB_SUCCESS : RT_BB_USB_COMMUNICATION_FAILED;
 	}
+
+	/// <summary>
+	/// The part of the board (a bus, a pin) that find gives for index, or null with rc set: the
+	/// board's status (see Check), or RT_BB_BAD_PARAMETER when the board has no such part.
+	/// </summary>
+	public static unsafe T PartOf<T>(IRTBridgeBoard* board, int index, Func<SimBoard, int, T> find, out int rc) where T : class
+	{
+		SimBoard b = Of(board);
+		rc = Check(b);
+		T part = rc == 0 ? find(b, index) : null;
+		if (rc == 0 && part == null)
+			rc = RT_BB_BAD_PARAMETER;
+		return part;
+	}
 	#endregion
 
 	#region slaves shared by I2C, SMBus, PMBus, I3C legacy I2C and Sideband
@@ -184,6 +203,20 @@ public partial class SimBoard
 		/// Register pointer: set by the command bytes of a transfer, advanced by each byte moved.
 		/// </summary>
 		public int Pointer;
+
+		/// <summary>
+		/// Moves len bytes between data[offset..] and the registers from reg on (wrapping at 64 KiB).
+		/// </summary>
+		public void Move(int reg, byte[] data, int offset, int len, bool read)
+		{
+			for (int i = 0; i < len; i++)
+			{
+				if (read)
+					data[offset + i] = Mem[(reg + i) & 0xFFFF];
+				else
+					Mem[(reg + i) & 0xFFFF] = data[offset + i];
+			}
+		}
 	}
 
 	private readonly Dictionary<int, Dictionary<int, Slave>> slaves = new Dictionary<int, Dictionary<int, Slave>>();
@@ -225,14 +258,7 @@ public partial class SimBoard
 			return RT_BB_NO_ACK;
 		if (cmdLen > 0)
 			s.Pointer = cmd & (cmdLen == 1 ? 0xFF : 0xFFFF);
-		for (int i = 0; i < len; i++)
-		{
-			int reg = (s.Pointer + i) & 0xFFFF;
-			if (read)
-				data[offset + i] = s.Mem[reg];
-			else
-				s.Mem[reg] = data[offset + i];
-		}
+		s.Move(s.Pointer, data, offset, len, read);
 		s.Pointer = (s.Pointer + len) & 0xFFFF;
 		return RT_BB_SUCCESS;
 	}

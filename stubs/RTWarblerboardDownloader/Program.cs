@@ -1,8 +1,8 @@
 // Stand-in for the vendor's downloader RTWarblerboardDownloader.exe, which reboots a Mockingboard into
 // its bootloader (-hid_path P -reboot) and then writes a firmware image to it (-file_path "F").
 // The boards it sees are the [board] sections of the boards file the native RTBridgeBoard stand-in
-// reads (RTBB_BOARDS, else rtbb_boards.cfg in the working directory); only their DevicePath lines
-// matter here. It exits with 0 or with the matching code of ProgramConsoleError.KnownErrors.
+// reads (RTBB_BOARDS, else rtbb_boards.cfg in the working directory), read with that stand-in's
+// SimBoard; only their DevicePath lines matter here. It exits with 0 or with the matching code of ProgramConsoleError.KnownErrors.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -46,22 +46,6 @@ static class Program
 	/// </summary>
 	static List<string> DevicePaths()
 	{
-		string file = Environment.GetEnvironmentVariable("RTBB_BOARDS");
-		if (string.IsNullOrEmpty(file))
-			file = "rtbb_boards.cfg";
-		var paths = new List<string>();
-		if (!File.Exists(file))
-			return paths;
-		bool inBoard = false;
-		foreach (string raw in File.ReadAllLines(file))
-		{
-			string line = raw.Trim();
-			int eq = line.IndexOf('=');
-			if (line.StartsWith("["))
-				inBoard = line.Trim('[', ']', ' ').Equals("board", StringComparison.OrdinalIgnoreCase);
-			else if (inBoard && eq > 0 && line.Substring(0, eq).Trim().Equals("DevicePath", StringComparison.OrdinalIgnoreCase))
-				paths.Add(line.Substring(eq + 1).Trim());
-		}
-		return paths;
+		return SimBoard.Load("board").Select(b => b.Get("DevicePath")).Where(p => p != null).ToList();
 	}
 }

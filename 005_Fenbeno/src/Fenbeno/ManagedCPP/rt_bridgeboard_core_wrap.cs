@@ -86,27 +86,7 @@ namespace Fenbeno.RTBBLib.Wrapper
 			m_nGPIOType = m_pBoardInfo->nGPIOBitsType;
 
 			wrapperBoardInfo = (BridgeboardInfo*)NativeMethods.@new((uint)sizeof(BridgeboardInfo));
-			wrapperBoardInfo->VendorName = (IntPtr)m_pBoardInfo->sVendorName;
-			wrapperBoardInfo->ControllerName = (IntPtr)m_pBoardInfo->sNameOfIC;
-			wrapperBoardInfo->LibraryName = (IntPtr)m_pBoardInfo->sLibName;
-			wrapperBoardInfo->LibraryPath = (IntPtr)m_pBoardInfo->sLibPath;
-			wrapperBoardInfo->FirmwareInfo = (IntPtr)m_pBoardInfo->sFWInfo;
-			wrapperBoardInfo->DevicePath = (IntPtr)m_pBoardInfo->sDevicePath;
-			wrapperBoardInfo->BoardName = (IntPtr)m_pBoardInfo->sDeviceName;
-			wrapperBoardInfo->IndexOfDevice = m_pBoardInfo->IndexOfDevice;
-			wrapperBoardInfo->VID = m_pBoardInfo->nVID;
-			wrapperBoardInfo->PID = m_pBoardInfo->nPID;
-			wrapperBoardInfo->Capability = m_pBoardInfo->nCapability;
-			wrapperBoardInfo->GPIOBitsType = m_pBoardInfo->nGPIOBitsType;
-			wrapperBoardInfo->GPIOPinCount = m_pBoardInfo->nGPIOPinCount;
-			wrapperBoardInfo->I2CCount = m_pBoardInfo->nI2CCount;
-			wrapperBoardInfo->SPICount = m_pBoardInfo->nSPICount;
-			wrapperBoardInfo->UARTCount = m_pBoardInfo->nUARTCount;
-			wrapperBoardInfo->PWMCount = m_pBoardInfo->nPWMCount;
-			wrapperBoardInfo->GSOWCount = m_pBoardInfo->nGSOWCount;
-			wrapperBoardInfo->GSMWCount = m_pBoardInfo->nGSMWCount;
-			wrapperBoardInfo->OriginalInfo = m_pBoardInfo;
-			wrapperBoardInfo->SerialNumber = m_pBoardInfo->uiDevSN;
+			*wrapperBoardInfo = NativeMethods.RTBBInfoOf(m_pBoardInfo);
 
 			m_Cookie = (IntPtr)Interlocked.Increment(ref s_NextCookie);
 			lock (s_Boards)
