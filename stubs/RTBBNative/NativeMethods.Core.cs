@@ -293,6 +293,11 @@ public static unsafe partial class NativeMethods
 	/// Connected boards by handle id, watched by the timer while any is connected.
 	/// </summary>
 	private static readonly Dictionary<int, Live> live = new Dictionary<int, Live>();
+	/// <summary>
+	/// One board model per device (boards file, kind and device path), shared by its connections
+	/// until the device leaves the boards file.
+	/// </summary>
+	private static readonly Dictionary<string, SimBoard> devices = new Dictionary<string, SimBoard>();
 	private static Timer watcher;
 	private static readonly object watching = new object();
 
@@ -311,13 +316,21 @@ public static unsafe partial class NativeMethods
 	}
 
 	/// <summary>
-	/// Connects the board of this kind and device path; 0 when it is not in the boards file.
+	/// Connects the board of this kind and device path, sharing the device's board model with its
+	/// other connections; 0 when it is not in the boards file.
 	/// </summary>
 	private static int Open(string kind, string path)
 	{
 		SimBoard b = InFile(kind, path);
 		if (b == null)
 			return 0;
+		string key = SimBoard.BoardsFilePath + "|" + kind + "|" + path;
+		lock (devices)
+		{
+			if (devices.TryGetValue(key, out SimBoard d) && d.Attached)
+				b = d;
+			devices[key] = b;
+		}
 		int id = SimBoard.Register(b);
 		lock (live)
 		{
@@ -336,7 +349,8 @@ public static unsafe partial class NativeMethods
 	}
 
 	/// <summary>
-	/// Detaches every attached board whose device path has left the boards file.
+	/// Detaches every attached board whose device path has left the boards file; a device that
+	/// comes back gets a fresh board model.
 	/// </summary>
 	private static void Watch(object state)
 	{
@@ -344,19 +358,19 @@ public static unsafe partial class NativeMethods
 			return;
 		try
 		{
+			List<SimBoard> watched;
 			lock (live)
-				if (!live.Values.Any(l => l.Board.Attached))
-					return;
+				lock (devices)
+					watched = live.Values.Select(l => l.Board).Concat(devices.Values).Where(b => b.Attached).Distinct().ToList();
+			if (watched.Count == 0)
+				return;
 			List<SimBoard> present = SimBoard.Load();
-			var left = new List<Live>();
+			foreach (SimBoard b in watched)
+				if (!present.Any(x => x.Kind == b.Kind && x.Get("DevicePath") == b.Get("DevicePath")))
+					b.Attached = false;
+			List<Live> left;
 			lock (live)
-				foreach (Live l in live.Values)
-				{
-					if (!l.Board.Attached || present.Any(x => x.Kind == l.Board.Kind && x.Get("DevicePath") == l.Board.Get("DevicePath")))
-						continue;
-					l.Board.Attached = false;
-					left.Add(l);
-				}
+				left = live.Values.Where(l => watched.Contains(l.Board) && !l.Board.Attached).ToList();
 			foreach (Live l in left)
 				l.Callback?.Invoke(l.Context);
 		}

@@ -30,12 +30,12 @@ public static unsafe partial class NativeMethods
 	}
 
 	/// <summary>
-	/// The level is latched whatever the direction; it reaches the pin when it is an output.
+	/// Sets the level of an output pin; an input pin keeps its level, as in a port write.
 	/// </summary>
 	public static int GPIOSingleWrite(IRTBridgeBoard* board, int pin, int value)
 	{
 		SimBoard.GpioPin p = GpioOf(board, pin, out int rc);
-		if (p != null)
+		if (p != null && p.Output)
 			p.Level = value != 0;
 		return rc;
 	}

@@ -51,8 +51,8 @@ namespace Fenbeno.RTBBLib.Tests
 			Assert.Equal(16, gsow.DataMaxCount);
 			Assert.Equal(0, gsow.SendData(new ushort[16], 16));
 			Assert.Equal(Bridgeboard.RT_BB_BUFFER_OVERFLOW, gsow.SendData(new ushort[17], 17));
-			// GSOW hands the default length -1 to the board unchanged, which refuses it.
-			Assert.Equal(Bridgeboard.RT_BB_BAD_PARAMETER, gsow.SendData(new ushort[4]));
+			// The default length sends the whole array.
+			Assert.Equal(0, gsow.SendData(new ushort[4]));
 		}
 
 		[Fact]

@@ -23,6 +23,11 @@ namespace Fenbeno.RTBBLib.Tests
 			Assert.Equal(0, i2c.Read(0x1234, ref data, 2, 3));
 			Assert.Equal(new byte[] { 1, 2, 3 }, data);
 			Assert.Equal(0x50, i2c.DefaultSlaveAddress);
+
+			// A second enumerator's connection to the same device reads what the first one wrote.
+			data = null;
+			Assert.Equal(0, new Enumerator().Bridgeboards[0].I2Cs[0].Read(0x50, 0x1234, ref data, 2, 3));
+			Assert.Equal(new byte[] { 1, 2, 3 }, data);
 		}
 
 		[Fact]

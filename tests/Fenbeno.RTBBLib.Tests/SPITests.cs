@@ -176,11 +176,16 @@ namespace Fenbeno.RTBBLib.Tests
 			Assert.Equal(2, gpio.PortCount);
 			Assert.Null(gpio.Pins[40]);
 			GPIOPin pin = gpio.Pins[33];
+			// A pin write, as a port write, leaves an input pin's level.
 			pin.Value = true;
 			pin.OpenDrain = true;
-			Assert.True(pin.Value);
+			Assert.False(pin.Value);
 			Assert.True(pin.OpenDrain);
 			Assert.False(pin.Dir);
+			pin.Dir = true;
+			pin.Value = true;
+			Assert.True(pin.Value);
+			pin.Dir = false;
 			GPIOPort port = gpio.Ports[1];
 			Assert.Equal(1, pin.Port);
 			Assert.Equal(1 << 1, port.Value);
