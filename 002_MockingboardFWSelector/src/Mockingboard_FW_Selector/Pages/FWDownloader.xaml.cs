@@ -33,6 +33,16 @@ namespace Mockingboard_FW_Selector
                     FWGrid.Columns.Add(text);
                 }
             }
+
+            // The first Refresh runs once, when the DialogHost has loaded and registered its
+            // identifier, so that a failed refresh shows its reason in the Refresh button's dialog.
+            RoutedEventHandler firstRefresh = null;
+            firstRefresh = (sender, e) =>
+            {
+                ProgrammingDialogHost.Loaded -= firstRefresh;
+                ((FWDownloaderViewModel)DataContext).RefreshCommand.Execute(RefreshButton.CommandParameter);
+            };
+            ProgrammingDialogHost.Loaded += firstRefresh;
         }
     }
 }
