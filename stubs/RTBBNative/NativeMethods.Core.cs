@@ -290,12 +290,12 @@ public static unsafe partial class NativeMethods
 	}
 
 	/// <summary>
-	/// Connected boards by handle id, watched by the timer while any is connected.
+	/// Connected boards by handle id.
 	/// </summary>
 	private static readonly Dictionary<int, Live> live = new Dictionary<int, Live>();
 	/// <summary>
 	/// One board model per device (boards file, kind and device path), shared by its connections
-	/// until the device leaves the boards file.
+	/// until the device leaves the boards file. The timer watches these and the connected boards.
 	/// </summary>
 	private static readonly Dictionary<string, SimBoard> devices = new Dictionary<string, SimBoard>();
 	private static Timer watcher;
