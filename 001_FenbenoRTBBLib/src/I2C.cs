@@ -442,7 +442,7 @@ namespace Fenbeno.RTBBLib
                 }
             }
         Exit:
-            return supportedFreqEnum[idx]; 
+            return idx < 0 ? -1 : supportedFreqEnum[idx]; 
         }
         #endregion
 

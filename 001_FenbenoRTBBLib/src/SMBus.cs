@@ -447,7 +447,7 @@ namespace Fenbeno.RTBBLib
                 }
             }
             // Nothing qualified on the requested side, so clamp to the extreme rate. Nearest has
-            // no fallback and reports -1.
+            // no fallback and reports -1, and so does every mode when no rate is supported.
             if (idx < 0)
             {
                 switch (FrequencyMode)
@@ -463,7 +463,7 @@ namespace Fenbeno.RTBBLib
                 }
             }
         Exit:
-            return supportedFreqEnum[idx];
+            return idx < 0 ? -1 : supportedFreqEnum[idx];
         }
 
         #region types

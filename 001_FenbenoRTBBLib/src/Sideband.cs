@@ -287,9 +287,9 @@ namespace Fenbeno.RTBBLib
         /// <returns></returns>
         public int SendCCCDevCtrlReg0(DevCtrlAddrMask addrMask, byte startOfs, byte devId, byte[] data)
         {
-            // A null array or one over 16 bytes sets Status to -1 and sends nothing. The Throwable
-            // check below then applies.
-            if (data == null)
+            // A null or empty array, or one over 16 bytes, sets Status to -1 and sends nothing. The
+            // Throwable check below then applies.
+            if (data == null || data.Length == 0)
             {
                 Status = -1; // Input error
             }
@@ -314,7 +314,7 @@ namespace Fenbeno.RTBBLib
                 // 0x78. Bit 7 of devId is shifted out, so only 7-bit addresses fit.
                 byte cmd1 = (byte)(devId << 1); // Just to shift R/W bit
                 
-                boardref.bridgeboard.SidebandSendCCCDevCtrlReg0(bus, cmd0, cmd1, data);
+                Status = boardref.bridgeboard.SidebandSendCCCDevCtrlReg0(bus, cmd0, cmd1, data);
             }
             
             if (Status != 0 && Throwable)
@@ -332,8 +332,7 @@ namespace Fenbeno.RTBBLib
         /// <returns></returns>
         public int SendCCCDevCtrlReg1(DevCtrlAddrMask addrMask, byte devId, byte addrOfs, byte[] data)
         {
-            // Same input rules as Reg0: a null array or one over 16 bytes sets -1 and sends
-            // nothing.
+            // As in Reg0, a null array or one over 16 bytes sets -1 and sends nothing.
             if (data == null)
             {
                 Status = -1; // Input error
@@ -350,7 +349,7 @@ namespace Fenbeno.RTBBLib
                 byte cmd0 = (byte)(addressingMask | 0x01); // _REG1_ADDRESS is 0x01
                 byte cmd1 = (byte)(devId << 1); // Just to shift R/W bit
                 
-                boardref.bridgeboard.SidebandSendCCCDevCtrlReg1(bus, cmd0, cmd1, addrOfs, data);
+                Status = boardref.bridgeboard.SidebandSendCCCDevCtrlReg1(bus, cmd0, cmd1, addrOfs, data);
             }
             
             if (Status != 0 && Throwable)

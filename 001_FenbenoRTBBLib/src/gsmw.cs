@@ -135,6 +135,9 @@ namespace Fenbeno.RTBBLib
                     return;
                 }
 
+                // Caches the clock the board applied in the new mode.
+                baseClk = Status;
+                Status = 0;
                 baseClkMode = value;
             }
         }

@@ -58,6 +58,7 @@ namespace Fenbeno.RTBBLib
                     return;
                 }
 
+                baseClk = Status;
                 Status = 0;
                 baseClkMode = value;
             }
@@ -140,8 +141,8 @@ namespace Fenbeno.RTBBLib
                 }
             }
 
-            // Unlike GSMW, a length of -1 is not replaced with data.Length; it is passed to the
-            // board as is.
+            // As in GSMW, a length of -1 stands for the whole array; any other negative value is
+            // passed to the board unchanged.
             if (length > data.Length)
             {
                 if (Throwable)
@@ -153,6 +154,11 @@ namespace Fenbeno.RTBBLib
                     Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER;
                     return Status;
                 }
+            }
+
+            if (length == -1)
+            {
+                length = data.Length;
             }
 
             Status = boardref.bridgeboard.GSOWSendData(data, length, isCheckAck);

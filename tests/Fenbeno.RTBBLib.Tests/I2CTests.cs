@@ -170,6 +170,12 @@ namespace Fenbeno.RTBBLib.Tests
 			Assert.Equal(0, smb.QuickCommand(0x20, false));
 			Assert.Equal(Bridgeboard.RT_BB_NO_ACK, smb.QuickCommand(0x21, false));
 			Assert.Equal(Bridgeboard.RT_BB_NO_ACK, smb.Status);
+
+			// With no rate reported there is none to snap to, and the setter reports it in Status.
+			smb = Board("I2CFreqCapability=0\n").SMBuses[0];
+			smb.FrequencyMode = SMBus.ApproximatingMode.AboveEqual;
+			smb.Frequency = 400;
+			Assert.Equal(-1, smb.Status);
 		}
 
 		[Fact]

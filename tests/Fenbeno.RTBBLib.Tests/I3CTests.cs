@@ -140,8 +140,12 @@ namespace Fenbeno.RTBBLib.Tests
 		{
 			Sideband sb = Boards.Connect(Board).Sidebands[0];
 			Assert.Equal(0, sb.SendCCCDevCtrlReg1(Sideband.DevCtrlAddrMask.Unicast, 0x51, 4, new byte[] { 1, 2 }));
+			// The board's own result is returned: no target at 0x52, then a good send after that failure.
+			Assert.Equal(Bridgeboard.RT_BB_NO_ACK, sb.SendCCCDevCtrlReg1(Sideband.DevCtrlAddrMask.Unicast, 0x52, 0, new byte[] { 1 }));
 			Assert.Equal(0, sb.SendCCCDevCtrlReg0(Sideband.DevCtrlAddrMask.Boardcast, 1, 0, new byte[] { 3, 4 }));
 			Assert.Equal(-1, sb.SendCCCDevCtrlReg0(Sideband.DevCtrlAddrMask.Unicast, 0, 0x50, new byte[17]));
+			Assert.Equal(0, sb.SendCCCDevCtrlReg1(Sideband.DevCtrlAddrMask.Unicast, 0x51, 8, new byte[] { 5 }));
+			Assert.Equal(-1, sb.SendCCCDevCtrlReg0(Sideband.DevCtrlAddrMask.Unicast, 0, 0x50, new byte[0]));
 
 			byte direct = (byte)(Sideband.CccCode.DevCtrl | Sideband.CccCode.Direct);
 			var arg = new Wrapper.SidebandCCCArg { devCtrlB0 = 0x01, devCtrl1AdrOfs = 3 };

@@ -31,15 +31,13 @@ namespace Fenbeno.RTBBLib.Wrapper
 		}
 
 		/// <summary>
-		/// A length of -1 sends the whole array; a length beyond the array is refused here, so
+		/// length goes to the board as given; only a length beyond the array is refused here, so
 		/// the board never reads past the pinned data.
 		/// </summary>
 		public unsafe int GSOWSendData(ushort[] data, int length, bool isCheckAck)
 		{
 			if (data != null && length > data.Length)
 				return (int)RT_ERROR_CODE._RT_BB_BAD_PARAMETER;
-			if (data != null && length == -1)
-				length = data.Length;
 			int nRes;
 			fixed (ushort* pData = data)
 			{
