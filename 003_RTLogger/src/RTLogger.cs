@@ -53,7 +53,7 @@ namespace RTLogger
 
             // Every constructed logger is registered globally. Nothing here removes it, so
             // instances stay reachable for the life of the process.
-            instances.Add(this);
+            lock (instances) instances.Add(this);
         }
 
         /// <summary>
@@ -124,7 +124,8 @@ namespace RTLogger
             lock (sync) {
                 // The second argument of StreamWriter is append, so overWrite = false appends to
                 // an existing file. A header line is written on every Initialize, which marks each
-                // session in an appended file.
+                // session in an appended file. A writer from an earlier Initialize is closed first.
+                writer?.Close();
                 writer = new StreamWriter(logFilePath, !overWrite);
                 writer.WriteLine($"~~~~~~~~~~~~~~~~ LogLevel = {LogLevel}, LogOption = {LogOption}, " +
                                  $"Overwrite = {overWrite} ~~~~~~~~~~~~~~~~");
