@@ -232,7 +232,7 @@ namespace MockingboardFWProgramCaller
         internal (ProgramCallerErr code, BridgeboardException bbEx, ProgramConsoleError pcEx) CallProgramConsole(ProgramConsoleCmd cmd, Bridgeboard bb)
         {
             string errPrefix = "ProgramCaller CallProgramConsole fail";
-            Process process = new Process();
+            using Process process = new Process();
             string devicePath = bb.BridgeboardInfo.DevicePath;
             bool redirectStdIo = false;
             ProgramCallerErr code;
