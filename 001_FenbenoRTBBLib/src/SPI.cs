@@ -30,7 +30,7 @@ namespace Fenbeno.RTBBLib
         private List<int> csPins = new List<int>();
         /// <summary>
         /// Maps a requested frequency in Hz to the board's frequency-enum bit, not to Hz. Returns
-        /// -1 only in Nearest mode when the supported list is empty.
+        /// -1 when the supported list is empty.
         /// </summary>
         private int FindNearestFreq(int freq)
         {
@@ -94,9 +94,8 @@ namespace Fenbeno.RTBBLib
                     break;
             }
             // No candidate was found on the requested side. AboveEqual falls back to the highest
-            // supported frequency and BelowEqual to the lowest. With an empty list, AboveEqual
-            // leaves belowIndex at -1 and BelowEqual leaves aboveIndex at 0, so the indexing below
-            // throws instead of returning -1.
+            // supported frequency and BelowEqual to the lowest. With an empty list there is no
+            // fallback, and -1 is returned.
             if (freqIndex < 0)
             {
                 switch (FrequencyMode)
@@ -109,7 +108,7 @@ namespace Fenbeno.RTBBLib
                         return -1;
                 }
             }
-            return supportedFreqEnum[freqIndex];
+            return supportedFreqEnum.Count == 0 ? -1 : supportedFreqEnum[freqIndex];
         }
 
         /// <summary>
@@ -155,7 +154,7 @@ namespace Fenbeno.RTBBLib
                 else
                 {
                     int freq = FindNearestFreq(value);
-                    // Only Nearest mode with no supported frequencies reaches this point. The -1
+                    // Only an empty list of supported frequencies reaches this point. The -1
                     // becomes Status and no board call is made.
                     if (freq < 0)
                     {

@@ -38,6 +38,11 @@ namespace Fenbeno.RTBBLib.Tests
 			Assert.Equal(0, spi.Read(read, 3));
 			Assert.Equal(0, spi.ChipUnselect(3));
 			Assert.Equal(new byte[] { 1, 2, 3 }, read.Data.Take(3));
+
+			// A bus that reports no rate has none to snap to, and the setter reports it in Status.
+			spi = Boards.Connect(Board.Replace("0x40001801", "0")).SPIs[0];
+			spi.Frequency = 1500000;
+			Assert.Equal(-1, spi.Status);
 		}
 
 		[Fact]
