@@ -59,6 +59,13 @@ namespace MockingboardFWProgramCaller
                 return (ProgramCallerErr.FileNotFound, null, null);
             }
 
+            // A failed Refresh leaves no board to program.
+            if (bb == null)
+            {
+                logger.Error(errPrefix + ": no board");
+                return (ProgramCallerErr.NoMockingboardFound, null, null);
+            }
+
             // Stored in a field because CallProgramConsole reads it for the StartProgram step
             // instead of taking it as an argument.
             this.binFilePath = binFilePath;

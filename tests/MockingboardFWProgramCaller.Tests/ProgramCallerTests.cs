@@ -128,13 +128,19 @@ namespace MockingboardFWProgramCaller.Tests
 		}
 
 		[Fact]
-		public void Program_MissingBinFile()
+		public void Program_MissingBinFileOrBoard()
 		{
 			Use(CfwBoard());
 
 			var (code, _, pcEx) = caller.Program(caller.Refresh().bb, Path.Combine(dir, "none.bin"));
 
 			Assert.Equal(ProgramCallerErr.FileNotFound, code);
+			Assert.Null(pcEx);
+
+			// With no board attached, Refresh gives none to program.
+			Use();
+			(code, _, pcEx) = caller.Program(caller.Refresh().bb, Bin(1));
+			Assert.Equal(ProgramCallerErr.NoMockingboardFound, code);
 			Assert.Null(pcEx);
 		}
 
