@@ -75,15 +75,15 @@ namespace Fenbeno.RTBBLib
             info = new BatchCmdInfo();
             // The wrapper fills this raw struct by ref. Its fields are copied into the public type
             // only after a zero return.
-            Wrapper.Bridgeboard.SBatchInfo err_info = new Wrapper.Bridgeboard.SBatchInfo();
-            int err = boardref.bridgeboard.BatchCmdGetInfo(ref err_info);
+            Wrapper.Bridgeboard.SBatchInfo batchInfo = new Wrapper.Bridgeboard.SBatchInfo();
+            int err = boardref.bridgeboard.BatchCmdGetInfo(ref batchInfo);
             if (err != 0)
             {
                 throw new BridgeboardException(err);
             }
-            info.PC = err_info.pc;
-            info.Error = err_info.err;
-            info.TotalCmdLength = err_info.total_cmd_len;
+            info.PC = batchInfo.pc;
+            info.Error = batchInfo.err;
+            info.TotalCmdLength = batchInfo.total_cmd_len;
         }
 
         /// <summary>

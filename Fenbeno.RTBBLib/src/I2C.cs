@@ -95,14 +95,14 @@ namespace Fenbeno.RTBBLib
                 }
                 else
                 {
-                    int freq = FindNearestFreq(value);
-                    if (freq < 0)
+                    int freqEnum = FindNearestFreq(value);
+                    if (freqEnum < 0)
                     {
-                        Status = freq;
+                        Status = freqEnum;
                         if (Throwable) throw new BridgeboardException(Status);
                         return;
                     }
-                    Status = boardref.bridgeboard.I2CSetFrequency(bus, freq, value);
+                    Status = boardref.bridgeboard.I2CSetFrequency(bus, freqEnum, value);
                 }
                 if (Status < 0 && Throwable)
                 {
@@ -144,7 +144,7 @@ namespace Fenbeno.RTBBLib
             if (data == null)
             {
                 if (Throwable) throw new ArgumentNullException(nameof(data));
-                Status = -16;
+                Status = (int)ReturnErrorCode.RT_BB_NO_DATA;
                 return Status;
             }
             // A writeLen of -1 means the whole array.
@@ -152,7 +152,7 @@ namespace Fenbeno.RTBBLib
             if (writeLen > data.Length)
             {
                 if (Throwable) throw new ArgumentOutOfRangeException(nameof(writeLen));
-                Status = -1;
+                Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER;
                 return Status;
             }
             // Remembers the address so the overloads without an address reuse it.
@@ -178,7 +178,7 @@ namespace Fenbeno.RTBBLib
                 if (Throwable)
                     throw new OutOfMemoryException();
                 else
-                    Status = -1;
+                    Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER;
                 return Status;
             }
             Status = boardref.bridgeboard.I2CWrite(bus, transcation.SlaveAddr,
@@ -194,7 +194,7 @@ namespace Fenbeno.RTBBLib
                 if (Throwable)
                     throw new OutOfMemoryException();
                 else
-                    Status = -1;
+                    Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER;
                 return Status;
             }
             // The PEC goes into the byte right after the data, so DataLength + 1 bytes are sent.
@@ -227,7 +227,7 @@ namespace Fenbeno.RTBBLib
             if (data == null && readLen == -1)
             {
                 if (Throwable) throw new ArgumentNullException(nameof(data));
-                Status = -16;
+                Status = (int)ReturnErrorCode.RT_BB_NO_DATA;
                 return Status;
             }
             if (readLen == -1) readLen = data.Length;
@@ -238,7 +238,7 @@ namespace Fenbeno.RTBBLib
                     throw new InsufficientMemoryException(
                         $"data.Length = {data.Length}, readLen = {readLen}");
                 else
-                    Status = -1;
+                    Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER;
                 return Status;
             }
             DefaultSlaveAddress = slaveAddr;
@@ -260,7 +260,7 @@ namespace Fenbeno.RTBBLib
                 if (Throwable)
                     throw new OutOfMemoryException();
                 else
-                    Status = -1;
+                    Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER;
                 return Status;
             }
             Status = boardref.bridgeboard.I2CRead(bus, transcation.SlaveAddr,
@@ -276,7 +276,7 @@ namespace Fenbeno.RTBBLib
                 if (Throwable)
                     throw new OutOfMemoryException();
                 else
-                    Status = -1;
+                    Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER;
                 return Status;
             }
             Status = boardref.bridgeboard.I2CRead(bus, transcation.SlaveAddr,
@@ -346,7 +346,7 @@ namespace Fenbeno.RTBBLib
                 byte crcCmd = CRC.Crc8(in crcBuff);
                 // The CRC of the header seeds the CRC over the data, so the result equals one CRC
                 // over all bytes in order.
-                return CRC.Crc8(transcation.Data, (long)transcation.DataLength, crcCmd);
+                return CRC.Crc8(transcation.Data, transcation.DataLength, crcCmd);
             }
             else
             {
@@ -368,7 +368,7 @@ namespace Fenbeno.RTBBLib
                     crcBuff[transcation.CmdLen + 1] = (byte)(addrRW | 1);
                 }
                 byte crcCmd = CRC.Crc8(in crcBuff);
-                return CRC.Crc8(transcation.Data, (long)transcation.DataLength, crcCmd);
+                return CRC.Crc8(transcation.Data, transcation.DataLength, crcCmd);
             }
         }
 

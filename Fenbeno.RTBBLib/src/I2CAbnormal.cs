@@ -53,11 +53,11 @@ namespace Fenbeno.RTBBLib
                 // (code 2). Codes 1 and 2 are the capability bits for 400 and 100 in InitFreq.
                 if (Math.Abs(value - 400) < Math.Abs(value - 100))
                 {
-                    Status = boardref.bridgeboard.I2CAbnormalSetFrequency(1);
+                    Status = boardref.bridgeboard.I2CAbnormalSetFrequency((int)I2CAbnormalFrequency.Fast);
                 }
                 else
                 {
-                    Status = boardref.bridgeboard.I2CAbnormalSetFrequency(2);
+                    Status = boardref.bridgeboard.I2CAbnormalSetFrequency((int)I2CAbnormalFrequency.Std);
                 }
                 if (Status < 0 && Throwable)
                 {
@@ -111,7 +111,7 @@ namespace Fenbeno.RTBBLib
             if (data == null)
             {
                 if (Throwable) throw new ArgumentNullException(nameof(data));
-                Status = -16;
+                Status = (int)ReturnErrorCode.RT_BB_NO_DATA;
                 return Status;
             }
             // A writeLen of -1 means the whole array.
@@ -119,7 +119,7 @@ namespace Fenbeno.RTBBLib
             if (writeLen > data.Length)
             {
                 if (Throwable) throw new ArgumentOutOfRangeException(nameof(writeLen));
-                Status = -1;
+                Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER;
                 return Status;
             }
             DefaultSlaveAddress = slaveAddr;
@@ -145,7 +145,7 @@ namespace Fenbeno.RTBBLib
                 if (Throwable)
                     throw new OutOfMemoryException();
                 else
-                    Status = -1;
+                    Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER;
                 return Status;
             }
             Status = boardref.bridgeboard.I2CAbnormalWriteHold(transcation.SlaveAddr,
@@ -161,7 +161,7 @@ namespace Fenbeno.RTBBLib
             if (data == null && readLen == -1)
             {
                 if (Throwable) throw new ArgumentNullException(nameof(data));
-                Status = -16;
+                Status = (int)ReturnErrorCode.RT_BB_NO_DATA;
                 return Status;
             }
             if (readLen == -1) readLen = data.Length;
@@ -172,7 +172,7 @@ namespace Fenbeno.RTBBLib
                     throw new InsufficientMemoryException(
                         $"data.Length = {data.Length}, readLen = {readLen}");
                 else
-                    Status = -1;
+                    Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER;
                 return Status;
             }
             DefaultSlaveAddress = slaveAddr;
@@ -194,7 +194,7 @@ namespace Fenbeno.RTBBLib
                 if (Throwable)
                     throw new OutOfMemoryException();
                 else
-                    Status = -1;
+                    Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER;
                 return Status;
             }
             Status = boardref.bridgeboard.I2CAbnormalReadHold(transcation.SlaveAddr,

@@ -71,9 +71,9 @@ namespace Fenbeno.RTBBLib
                 // Any mode with bit 0x80 set, for example 0x81, is refused with -1 before the
                 // board is contacted. Status keeps its previous value, and nothing is reported
                 // when Throwable is false.
-                if ((mode & 0x80) != 0)
+                if ((mode & (int)I3CFrequencyMode.Customize) != 0)
                 {
-                    if (Throwable) throw new BridgeboardException(-1);
+                    if (Throwable) throw new BridgeboardException((int)ReturnErrorCode.RT_BB_BAD_PARAMETER);
                     return;
                 }
 
@@ -155,10 +155,10 @@ namespace Fenbeno.RTBBLib
                 // is false, and the board is not called.
                 if (value.Address == null)
                 {
-                     throw new BridgeboardException(-1);
+                     throw new BridgeboardException((int)ReturnErrorCode.RT_BB_BAD_PARAMETER);
                 }
                 if (value.Address.Length > 5) {
-                     throw new BridgeboardException(-1);
+                     throw new BridgeboardException((int)ReturnErrorCode.RT_BB_BAD_PARAMETER);
                 }
 
                 // Shorter lists leave the remaining slots zero. For example, two addresses fill
@@ -182,25 +182,25 @@ namespace Fenbeno.RTBBLib
         {
             // Each item becomes one native transfer, kept in the order of the sequence. An empty
             // sequence passes an empty array to the board.
-            Wrapper.Bridgeboard.SI3CTransferItem[] wins = new Wrapper.Bridgeboard.SI3CTransferItem[Enumerable.Count(transfers)];
+            Wrapper.Bridgeboard.SI3CTransferItem[] nativeItems = new Wrapper.Bridgeboard.SI3CTransferItem[Enumerable.Count(transfers)];
 
             for (int i = 0; i < Enumerable.Count(transfers); ++i)
             {
-                wins[i].isRead = Enumerable.ElementAt(transfers, i).IsRead;
-                wins[i].slv = Enumerable.ElementAt(transfers, i).Slave;
-                if (wins[i].isRead)
+                nativeItems[i].isRead = Enumerable.ElementAt(transfers, i).IsRead;
+                nativeItems[i].slv = Enumerable.ElementAt(transfers, i).Slave;
+                if (nativeItems[i].isRead)
                 {
                     // A read item sends a zero-filled buffer of ReadLen bytes and its own Buffer
                     // is not sent. A write item sends its Buffer as it is.
-                    wins[i].data = new byte[Enumerable.ElementAt(transfers, i).ReadLen];
+                    nativeItems[i].data = new byte[Enumerable.ElementAt(transfers, i).ReadLen];
                 }
                 else
                 {
-                    wins[i].data = Enumerable.ElementAt(transfers, i).Buffer;
+                    nativeItems[i].data = Enumerable.ElementAt(transfers, i).Buffer;
                 }
             }
 
-            Status = boardref.bridgeboard.I3CTransfer(bus, wins);
+            Status = boardref.bridgeboard.I3CTransfer(bus, nativeItems);
 
             // Received bytes are assigned back only on success. On failure the read items keep
             // their old Buffer.
@@ -208,9 +208,9 @@ namespace Fenbeno.RTBBLib
             {
                 for (int i = 0; i < Enumerable.Count(transfers); ++i)
                 {
-                    if (wins[i].isRead)
+                    if (nativeItems[i].isRead)
                     {
-                        Enumerable.ElementAt(transfers, i).Buffer = wins[i].data;
+                        Enumerable.ElementAt(transfers, i).Buffer = nativeItems[i].data;
                     }
                 }
             }

@@ -72,18 +72,18 @@ namespace Fenbeno.RTBBLib
                 else
                 {
                     // Returns an enum bit, or a negative code when no rate can be chosen.
-                    int freq = FindNearestFreq(value);
-                    if (freq < 0)
+                    int freqEnum = FindNearestFreq(value);
+                    if (freqEnum < 0)
                     {
                         // The negative result becomes Status, so callers see the failure even
                         // without an exception.
-                        Status = freq;
+                        Status = freqEnum;
                         if (Throwable) throw new BridgeboardException(Status);
                         return;
                     }
                     // The enum selects the snapped rate, but the original requested value is still
                     // passed along.
-                    Status = boardref.bridgeboard.I2CSetFrequency(bus, freq, value);
+                    Status = boardref.bridgeboard.I2CSetFrequency(bus, freqEnum, value);
                 }
                 if (Status < 0 && Throwable)
                 {
@@ -123,7 +123,7 @@ namespace Fenbeno.RTBBLib
         {
             get
             {
-                Status = boardref.bridgeboard.ExtPMBusGetExtCmdSetting(BusIndex, out bool en, out byte extCmd);
+                Status = boardref.bridgeboard.ExtPMBusGetExtCmdSetting(BusIndex, out bool en, out byte _);
                 if (Status < 0 && Throwable)
                 {
                     throw new BridgeboardException(Status);

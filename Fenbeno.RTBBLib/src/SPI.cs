@@ -35,20 +35,19 @@ namespace Fenbeno.RTBBLib
         private int FindNearestFreq(int freq)
         {
             int freqIndex = -1, diff = int.MaxValue;
-            int aboveUsed = int.MaxValue, aboveIndex = 0;
-            int belowUsed = -1, belowIndex = -1;
+            int minFreq = int.MaxValue, minIndex = 0;
+            int maxFreq = 0, maxIndex = -1;
             switch (FrequencyMode)
             {
-                // In this branch aboveIndex and belowIndex are reused: aboveIndex holds the
-                // highest supported frequency seen and belowIndex its position, the fallback when
-                // every supported value is below the request.
+                // In this branch maxFreq holds the highest supported frequency seen and maxIndex
+                // its position, the fallback when every supported value is below the request.
                 case ApproximatingMode.AboveEqual:
                     for (int i = 0; i < supportedFrequency.Count; i++)
                     {
-                        if (supportedFrequency[i] > aboveIndex)
+                        if (supportedFrequency[i] > maxFreq)
                         {
-                            aboveIndex = supportedFrequency[i];
-                            belowIndex = i;
+                            maxFreq = supportedFrequency[i];
+                            maxIndex = i;
                         }
                         // Only candidates at or above the request count here. With supported
                         // values 400000 and 1000000 and a request of 500000, the result is
@@ -61,15 +60,15 @@ namespace Fenbeno.RTBBLib
                             if (delta == 0) break;
                         }
                     } break;
-                // In this branch aboveUsed tracks the lowest supported frequency and aboveIndex
-                // its position, the fallback when every supported value is above the request.
+                // In this branch minFreq tracks the lowest supported frequency and minIndex its
+                // position, the fallback when every supported value is above the request.
                 case ApproximatingMode.BelowEqual:
                     for (int i = 0; i < supportedFrequency.Count; i++)
                     {
-                        if (supportedFrequency[i] < aboveUsed)
+                        if (supportedFrequency[i] < minFreq)
                         {
-                            aboveUsed = supportedFrequency[i];
-                            aboveIndex = i;
+                            minFreq = supportedFrequency[i];
+                            minIndex = i;
                         }
                         // Only candidates at or below the request count. With 400000 and 1000000
                         // supported and a request of 500000, the result is 400000.
@@ -101,9 +100,9 @@ namespace Fenbeno.RTBBLib
                 switch (FrequencyMode)
                 {
                     case ApproximatingMode.AboveEqual:
-                        freqIndex = belowIndex; break;
+                        freqIndex = maxIndex; break;
                     case ApproximatingMode.BelowEqual:
-                        freqIndex = aboveIndex; break;
+                        freqIndex = minIndex; break;
                     default:
                         return -1;
                 }
@@ -177,10 +176,10 @@ namespace Fenbeno.RTBBLib
             {
                 // When the call fails and Throwable is false, the mode is cast from whatever value
                 // the board left in the out argument, so check Status.
-                Status = boardref.bridgeboard.SPIGetMode(bus, out int outstatus);
+                Status = boardref.bridgeboard.SPIGetMode(bus, out int mode);
                 if (Status < 0 && Throwable)
                     throw new BridgeboardException(Status);
-                return (SPIMode)outstatus;
+                return (SPIMode)mode;
             }
             set
             {
@@ -285,7 +284,7 @@ namespace Fenbeno.RTBBLib
             // throws ArgumentOutOfRangeException rather than BridgeboardException.
             if (nanoSeconds < 0)
             {
-                Status = -1;
+                Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER;
                 if (Throwable)
                     throw new ArgumentOutOfRangeException(nameof(nanoSeconds));
                 return Status;
@@ -300,7 +299,7 @@ namespace Fenbeno.RTBBLib
         {
             if (nanoSeconds < 0)
             {
-                Status = -1;
+                Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER;
                 if (Throwable)
                     throw new ArgumentOutOfRangeException(nameof(nanoSeconds));
                 return Status;
@@ -502,35 +501,35 @@ namespace Fenbeno.RTBBLib
         /// </summary>
         public int MultiRW(ref SPMITranscationPack[] packs)
         {
-            Wrapper.Bridgeboard.SSpmiTransactionPack[] wrapperype = new Wrapper.Bridgeboard.SSpmiTransactionPack[packs.Length];
+            Wrapper.Bridgeboard.SSpmiTransactionPack[] wrapperPacks = new Wrapper.Bridgeboard.SSpmiTransactionPack[packs.Length];
             for (int i = 0; i < packs.Length; i++)
             {
-                wrapperype[i].rw = packs[i].RW;
-                wrapperype[i].rc = packs[i].RC;
-                wrapperype[i].sTrans.nSlaveAddr = packs[i].Trans.SlaveAddr;
-                wrapperype[i].sTrans.nAddr = packs[i].Trans.Addr;
-                wrapperype[i].sTrans.nAddrSize = packs[i].Trans.AddrSize;
-                wrapperype[i].sTrans.nDataLength = packs[i].Trans.DataLength;
+                wrapperPacks[i].rw = packs[i].RW;
+                wrapperPacks[i].rc = packs[i].RC;
+                wrapperPacks[i].sTrans.nSlaveAddr = packs[i].Trans.SlaveAddr;
+                wrapperPacks[i].sTrans.nAddr = packs[i].Trans.Addr;
+                wrapperPacks[i].sTrans.nAddrSize = packs[i].Trans.AddrSize;
+                wrapperPacks[i].sTrans.nDataLength = packs[i].Trans.DataLength;
                 // A fresh struct array holds null data, so each element gets its 16-byte array
                 // before all 16 bytes are copied.
-                wrapperype[i].sTrans.data = new byte[16];
-                packs[i].Trans.Data.CopyTo(wrapperype[i].sTrans.data, 0);
+                wrapperPacks[i].sTrans.data = new byte[16];
+                packs[i].Trans.Data.CopyTo(wrapperPacks[i].sTrans.data, 0);
             }
-            Status = boardref.bridgeboard.SPMIMultiRW(BusIndex, ref wrapperype);
+            Status = boardref.bridgeboard.SPMIMultiRW(BusIndex, ref wrapperPacks);
             if (Status < 0 && Throwable)
             {
                 throw new BridgeboardException(Status);
             }
             // Results are copied back even when the call failed and Throwable is false.
-            for (int i = 0; i < wrapperype.Length; i++)
+            for (int i = 0; i < wrapperPacks.Length; i++)
             {
-                packs[i].RW = wrapperype[i].rw;
-                packs[i].RC = wrapperype[i].rc;
-                packs[i].Trans.SlaveAddr = wrapperype[i].sTrans.nSlaveAddr;
-                packs[i].Trans.Addr = wrapperype[i].sTrans.nAddr;
-                packs[i].Trans.AddrSize = wrapperype[i].sTrans.nAddrSize;
-                packs[i].Trans.DataLength = wrapperype[i].sTrans.nDataLength;
-                wrapperype[i].sTrans.data.CopyTo(packs[i].Trans.Data, 0);
+                packs[i].RW = wrapperPacks[i].rw;
+                packs[i].RC = wrapperPacks[i].rc;
+                packs[i].Trans.SlaveAddr = wrapperPacks[i].sTrans.nSlaveAddr;
+                packs[i].Trans.Addr = wrapperPacks[i].sTrans.nAddr;
+                packs[i].Trans.AddrSize = wrapperPacks[i].sTrans.nAddrSize;
+                packs[i].Trans.DataLength = wrapperPacks[i].sTrans.nDataLength;
+                wrapperPacks[i].sTrans.data.CopyTo(packs[i].Trans.Data, 0);
             }
             return Status;
         }
@@ -554,7 +553,7 @@ namespace Fenbeno.RTBBLib
             // false, and it does not update Status.
             if (write.Length > 8)
             {
-                throw new BridgeboardException(-1);
+                throw new BridgeboardException((int)ReturnErrorCode.RT_BB_BAD_PARAMETER);
             }
             Status = boardref.bridgeboard.SPMIRegWriteExLong(BusIndex, bSlaveID, wAddr, write);
             if (Status < 0 && Throwable)
@@ -574,7 +573,7 @@ namespace Fenbeno.RTBBLib
             // to.
             if (write.Length > 16)
             {
-                throw new BridgeboardException(-1);
+                throw new BridgeboardException((int)ReturnErrorCode.RT_BB_BAD_PARAMETER);
             }
             Status = boardref.bridgeboard.SPMIRegWriteEx(BusIndex, bSlaveID, bAddr, write);
             if (Status < 0 && Throwable)
@@ -587,7 +586,7 @@ namespace Fenbeno.RTBBLib
             // when Throwable is false.
             if (bAddr > 31)
             {
-                throw new BridgeboardException(-1);
+                throw new BridgeboardException((int)ReturnErrorCode.RT_BB_BAD_PARAMETER);
             }
             Status = boardref.bridgeboard.SPMIRegRead(BusIndex, bSlaveID, bAddr, out read);
             if (Status < 0 && Throwable)
@@ -598,7 +597,7 @@ namespace Fenbeno.RTBBLib
         {
             if (bAddr > 31)
             {
-                throw new BridgeboardException(-1);
+                throw new BridgeboardException((int)ReturnErrorCode.RT_BB_BAD_PARAMETER);
             }
             Status = boardref.bridgeboard.SPMIRegWrite(BusIndex, bSlaveID, bAddr, write);
             if (Status < 0 && Throwable)

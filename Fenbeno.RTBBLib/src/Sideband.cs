@@ -291,21 +291,21 @@ namespace Fenbeno.RTBBLib
             // Throwable check below then applies.
             if (data == null || data.Length == 0)
             {
-                Status = -1; // Input error
+                Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER; // Input error
             }
             else if (data.Length > 16) // MaxReg0Size
             {
-                Status = -1; // Input error
+                Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER; // Input error
             }
             else
             {
                 // The length field carries the byte count minus one, so 4 bytes give 3, which is
                 // 0x06 once shifted.
-                byte _length = (byte)(data.Length - 1);
+                byte lengthField = (byte)(data.Length - 1);
                 
                 byte addressingMask = (byte)((byte)addrMask << 5);
                 byte startOffsetBits = (byte)(startOfs << 3);
-                byte lengthBits = (byte)(_length << 1);
+                byte lengthBits = (byte)(lengthField << 1);
 
                 // Example: Multicast (3), startOfs 2 and 4 bytes give 0x60 | 0x10 | 0x06 = 0x76.
                 // Bit 0 stays 0 here, whereas Reg1 sets it to 1.
@@ -335,11 +335,11 @@ namespace Fenbeno.RTBBLib
             // As in Reg0, a null array or one over 16 bytes sets -1 and sends nothing.
             if (data == null)
             {
-                Status = -1; // Input error
+                Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER; // Input error
             }
             else if (data.Length > 16) // MaxReg1Size
             {
-                Status = -1; // Input error
+                Status = (int)ReturnErrorCode.RT_BB_BAD_PARAMETER; // Input error
             }
             else
             {

@@ -157,9 +157,9 @@ namespace Fenbeno.RTBBLib
             // I3C and Sideband objects are only created when the count query returns exactly zero;
             // on any error both lists stay empty. Each I3C bus gets a Sideband with the same
             // index.
-            if (bridgeboard.I3CGetBusCount(out int i3cbus) == 0)
+            if (bridgeboard.I3CGetBusCount(out int i3cBusCount) == 0)
             {
-                for (int i = 0; i < i3cbus; i++)
+                for (int i = 0; i < i3cBusCount; i++)
                 {
                     i3cs.Add(new I3C(this, i));
                     sidebands.Add(new Sideband(this, i));

@@ -263,9 +263,8 @@ namespace Fenbeno.RTBBLib
         {
             // This sets the mask cache used by later plain SendData calls too, not just this send.
             AllPinMask = transcation.Mask;
-            var data = transcation.Data;
             
-            return SendData(data, transcation.Length, isCheckAck);
+            return SendData(transcation.Data, transcation.Length, isCheckAck);
         }
 
     }

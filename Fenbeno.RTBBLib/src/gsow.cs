@@ -174,8 +174,7 @@ namespace Fenbeno.RTBBLib
         /// </summary>
         public int SendData(GSTranscation transcation, bool isCheckAck = false)
         {
-            var data = transcation.Data;
-            return SendData(data, transcation.Length, isCheckAck);
+            return SendData(transcation.Data, transcation.Length, isCheckAck);
         }
     }
 }

@@ -65,18 +65,18 @@ namespace Fenbeno.RTBBLib
                 {
                     // Dots become commas so that either separator splits the string into parts.
                     ver = ver.Replace('.', ',');
-                    var vers = ver.Split(',');
+                    var parts = ver.Split(',');
 
                     wrapperVer = 0;
-                    foreach (string v in vers)
+                    foreach (string part in parts)
                     {
                         // Each part takes four bits, most significant first: "1.2.3" gives 0x123.
                         // A part above 15 spills into the next slot, and a part that does not
                         // parse still shifts, adding zero.
                         wrapperVer <<= 4;
-                        if (int.TryParse(v, out int vn))
+                        if (int.TryParse(part, out int partValue))
                         {
-                            wrapperVer += vn;
+                            wrapperVer += partValue;
                         }
                     }
                 }
@@ -89,7 +89,6 @@ namespace Fenbeno.RTBBLib
         {
             get
             {
-                AssemblyName an = Assembly.GetExecutingAssembly().GetName();
                 Version assemblyVersion = Assembly.GetExecutingAssembly().GetName().Version;
                 return (assemblyVersion.Major << 12 | assemblyVersion.Minor << 8 | assemblyVersion.Build << 4 | assemblyVersion.Revision);
             }
