@@ -57,9 +57,7 @@ namespace b
         protected ModuleLoadExceptionHandlerException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) 
             : base(info, context)
         {
-            string name = "NestedException";
-            Type objType = typeof(Exception);
-            this.NestedException = (Exception)info.GetValue(name, objType);
+            this.NestedException = (Exception)info.GetValue("NestedException", typeof(Exception));
         }
 
         public ModuleLoadExceptionHandlerException(string message, Exception innerException, Exception nestedException) 
@@ -80,10 +78,7 @@ namespace b
         public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
         {
             base.GetObjectData(info, context);
-            string name = "NestedException";
-            Type objType = typeof(Exception);
-            Exception nestedException = this.NestedException;
-            info.AddValue(name, nestedException, objType);
+            info.AddValue("NestedException", this.NestedException, typeof(Exception));
         }
     }
 

@@ -94,10 +94,10 @@ namespace Fenbeno.RTBBLib.Wrapper
 			BridgeboardInfo boardInfo;
 			if (NativeMethods.RTBBGetDeviceInfo(m_Instance, IndexOfDevice, out boardInfo))
 			{
-				Bridgeboard SbBoard;
-				SbBoard = new Bridgeboard(m_Instance->Version, boardInfo.OriginalInfo);
+				Bridgeboard board;
+				board = new Bridgeboard(m_Instance->Version, boardInfo.OriginalInfo);
 				GC.KeepAlive(this);
-				return SbBoard;
+				return board;
 			}
 			// KeepAlive is needed on both return paths, because m_Instance was used on each of
 			// them.

@@ -44,28 +44,28 @@ namespace Fenbeno.RTBBLib.Wrapper
 		public static unsafe int GetAPIList(out APIInfo[] list)
 		{
 			int i;
-			rtbb_api_info_t* p;
+			rtbb_api_info_t* entry;
 			int count = 0;
 		
-			p = NativeMethods.GetRTBBAPIList();
-			if (p != null)
-				while (p->name != null) {
+			entry = NativeMethods.GetRTBBAPIList();
+			if (entry != null)
+				while (entry->name != null) {
 					count++;
-					p++;
-					if (p == null)
+					entry++;
+					if (entry == null)
 						break;
 				}
 		
 			// Both passes assume the native call returns the same list each time.
-			rtbb_api_info_t* t = NativeMethods.GetRTBBAPIList();
+			rtbb_api_info_t* entries = NativeMethods.GetRTBBAPIList();
 		
 			list = new APIInfo[count];
-			for (i = 0, p = &t[i]; i < count; i++)
+			for (i = 0, entry = &entries[i]; i < count; i++)
 			{
-				list[i].APILevel = p->APILevel;
-				list[i].Name = Marshal.PtrToStringAnsi((IntPtr)p->name);
-				list[i].Version = p->ver;
-				p++;
+				list[i].APILevel = entry->APILevel;
+				list[i].Name = Marshal.PtrToStringAnsi((IntPtr)entry->name);
+				list[i].Version = entry->ver;
+				entry++;
 			}
 			return 0;
 		}
