@@ -26,17 +26,17 @@ namespace CustomActionsClass
 
         private void Execute()
         {
-            string path1 = Path.Combine(Context.Parameters["targetdir"], "RTADBManager.exe");
-            string path2 = Path.Combine(Context.Parameters["targetdir"], "I2C VIO Keeper.exe");
+            string adbManagerPath = Path.Combine(Context.Parameters["targetdir"], "RTADBManager.exe");
+            string vioKeeperPath = Path.Combine(Context.Parameters["targetdir"], "I2C VIO Keeper.exe");
 
-            if (File.Exists(path1))
+            if (File.Exists(adbManagerPath))
             {
-                System.Diagnostics.Process.Start(path1);
+                System.Diagnostics.Process.Start(adbManagerPath);
             }
 
-            if (File.Exists(path2))
+            if (File.Exists(vioKeeperPath))
             {
-                System.Diagnostics.Process.Start(path2);
+                System.Diagnostics.Process.Start(vioKeeperPath);
             }
         }
     }

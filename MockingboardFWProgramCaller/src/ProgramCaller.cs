@@ -23,7 +23,7 @@ namespace MockingboardFWProgramCaller
         /// one of these to count as a target board.
         /// </summary>
         private static readonly IReadOnlyList<int> mockingboardPids =
-            Array.AsReadOnly(new int[4] { 34854, 34855, 34856, 34857 });
+            Array.AsReadOnly(new int[4] { mockingboardPidCfwUAC1_48KHZ, mockingboardPidCfwUAC2, mockingboardPidStdUAC1_48KHZ, mockingboardPidStdUAC2 });
         private ILogger logger;
         private string binFilePath;
         /// <summary>
@@ -325,8 +325,8 @@ namespace MockingboardFWProgramCaller
             if (process.ExitCode != 0)
             {
                 // Mono on Unix keeps only the low byte of an exit code; widen it back to the downloader's code.
-                int exitCode = ProgramConsoleError.KnownErrors.Keys.FirstOrDefault(k => Environment.OSVersion.Platform == PlatformID.Unix && (k & 0xff) == process.ExitCode);
-                ProgramConsoleError programConsoleError = new ProgramConsoleError(exitCode != 0 ? exitCode : process.ExitCode);
+                int widenedCode = ProgramConsoleError.KnownErrors.Keys.FirstOrDefault(k => Environment.OSVersion.Platform == PlatformID.Unix && (k & 0xff) == process.ExitCode);
+                ProgramConsoleError programConsoleError = new ProgramConsoleError(widenedCode != 0 ? widenedCode : process.ExitCode);
 
                 logger.Error(errPrefix + ": program console error, \"" + programConsoleError.ErrorString + "\"");
                 return (ProgramCallerErr.ProgramConsoleErr, null, programConsoleError);

@@ -330,9 +330,9 @@ namespace Mockingboard_FW_Selector
             
             for (int i = 0; i < count; i++)
             {          
-                var Column0 = FWList[i].FWCategory.ToString();
-                var Column2 = FWList[i].Version;
-                var Column1 = FWList[i].Format;
+                var category = FWList[i].FWCategory.ToString();
+                var version = FWList[i].Version;
+                var format = FWList[i].Format;
                 var description = FWList[i].Description;   // Nested Paramter Set
                 var commit = FWList[i].Commit;             // Nested Paramter Set
                 var binFilePath = FWList[i].BinFilePath;   //IBinFileParser 
@@ -343,9 +343,9 @@ namespace Mockingboard_FW_Selector
 
                 FWInfo fwInfo = new FWInfo
                 {
-                    FWCategory = Column0,
-                    FWVersion = Column2,
-                    FWFormat = Column1,
+                    FWCategory = category,
+                    FWVersion = version,
+                    FWFormat = format,
                     FWDescription = description,
                     Commit = commit,
                     ParsingError = parsingError,
@@ -499,11 +499,11 @@ namespace Mockingboard_FW_Selector
             IEnumerable<FWInfoViewModel> filteredFWInfoViewModels;
             if (!IsDisplayAllVersion)
             {
-                // Groups by category and format and keeps the highest version; for example 1.2.0
-                // beats 1.10.0? No—Version compares numerically, so 1.10.0 wins over 1.2.0.
+                // Groups by category and format and keeps the highest version; Version compares
+                // numerically, so 1.10.0 wins over 1.2.0.
                 filteredFWInfoViewModels =
                     FWInfoViewModels
-                        .GroupBy(fw => new { fw.Column0, fw.Column1})// Group the FWInfoViewModel by colume1 and column2 (not version!)
+                        .GroupBy(fw => new { fw.Column0, fw.Column1})// Group the FWInfoViewModel by Column0 and Column1 (not version!)
                         .Select(group =>
                             group
                                 .OrderByDescending(fw => new Version(fw.Column2))// Sort the FWInfoViewModel by column2, SelectFirst by using LINQ extensions.

@@ -33,14 +33,14 @@ namespace Mockingboard_FW_Selector
             get 
             {
                 string filename = System.IO.Path.GetFileName(BinFilePath);
-                string s = "Description: " + Description + "\n Commit: " + Commit + "\n File: " + filename;
+                string info = "Description: " + Description + "\n Commit: " + Commit + "\n File: " + filename;
                 // Parse errors are appended only for failed files, so a good file shows three
                 // lines.
                 if (ParsingError != "Success")
                 {
-                    s += "\nParsingError: " + ParsingError;
+                    info += "\nParsingError: " + ParsingError;
                 }
-                return s;
+                return info;
             }
         }
 

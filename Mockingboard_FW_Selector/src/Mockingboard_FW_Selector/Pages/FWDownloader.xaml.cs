@@ -25,12 +25,12 @@ namespace Mockingboard_FW_Selector
                 }
                 else
                 {
-                    var text = new DataGridTextColumn { Header = column.Header, Binding = new Binding(column.BindingPath) };
+                    var textColumn = new DataGridTextColumn { Header = column.Header, Binding = new Binding(column.BindingPath) };
                     if (column.BindingPath == "Column0")
                     {
-                        text.ElementStyle = (Style)Resources["CategoryText"];
+                        textColumn.ElementStyle = (Style)Resources["CategoryText"];
                     }
-                    FWGrid.Columns.Add(text);
+                    FWGrid.Columns.Add(textColumn);
                 }
             }
 
