@@ -19,8 +19,8 @@ namespace RTLogger
             {
                 // The exe configuration file sits beside the executable, so its directory is taken
                 // as the program directory.
-                var u = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-                return Path.GetDirectoryName(u.FilePath);
+                var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+                return Path.GetDirectoryName(config.FilePath);
             }
         }
 

@@ -125,9 +125,9 @@ namespace MockingboardFWInfoParser.Parsers
            
             // Three single bytes give major, minor and build, e.g. 1, 2, 3 becomes 1.2.3.
             fwInfo.Version = new Version(
-                (int)cloneRawData[VersionIndex], 
-                (int)cloneRawData[VersionIndex + 1], 
-                (int)cloneRawData[VersionIndex + 2]
+                cloneRawData[VersionIndex], 
+                cloneRawData[VersionIndex + 1], 
+                cloneRawData[VersionIndex + 2]
             );
             fwInfo.Format = FetchString(cloneRawData, FormatIndex, 16, false);
             fwInfo.Description = FetchString(cloneRawData, DescriptionIndex, 40, false);
@@ -170,8 +170,7 @@ namespace MockingboardFWInfoParser.Parsers
             }
             catch (Exception ex)
             {
-                var errMsg = "ParseFolder fail: " + ex.Message;
-                logger.Error(errMsg);
+                logger.Error("ParseFolder fail: " + ex.Message);
                 return null;
             }
             
@@ -206,14 +205,14 @@ namespace MockingboardFWInfoParser.Parsers
                                 .Split('.')
                                 .ToList()
                                 .Select((intStr) => {
-                                        int num;
-                                        if (!Int32.TryParse(intStr, out num))
+                                        int versionPart;
+                                        if (!Int32.TryParse(intStr, out versionPart))
                                         {
-                                            num = 0;
+                                            versionPart = 0;
                                             ret.FWCategory = FWCategory.Unknown;
                                             ret.ParsingError = ParsingError.InvalidVersionFormat;
                                         }
-                                        return num;
+                                        return versionPart;
                                     })
                                 .ToList();
             // Fewer than three parts are padded with zeros, e.g. "1.2" gives 1.2.0; extra parts
