@@ -3,7 +3,7 @@ using System.Collections;
 using System.Security;
 using System.Threading;
 
-namespace b
+namespace CrtImplementationDetails
 {
     /// <summary>
     /// Thrown when the C++ module fails to load.
