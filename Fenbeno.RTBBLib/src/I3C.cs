@@ -182,21 +182,21 @@ namespace Fenbeno.RTBBLib
         {
             // Each item becomes one native transfer, kept in the order of the sequence. An empty
             // sequence passes an empty array to the board.
-            Wrapper.Bridgeboard.SI3CTransferItem[] nativeItems = new Wrapper.Bridgeboard.SI3CTransferItem[Enumerable.Count(transfers)];
+            Wrapper.Bridgeboard.SI3CTransferItem[] nativeItems = new Wrapper.Bridgeboard.SI3CTransferItem[transfers.Count()];
 
-            for (int i = 0; i < Enumerable.Count(transfers); ++i)
+            for (int i = 0; i < transfers.Count(); ++i)
             {
-                nativeItems[i].isRead = Enumerable.ElementAt(transfers, i).IsRead;
-                nativeItems[i].slv = Enumerable.ElementAt(transfers, i).Slave;
+                nativeItems[i].isRead = transfers.ElementAt(i).IsRead;
+                nativeItems[i].slv = transfers.ElementAt(i).Slave;
                 if (nativeItems[i].isRead)
                 {
                     // A read item sends a zero-filled buffer of ReadLen bytes and its own Buffer
                     // is not sent. A write item sends its Buffer as it is.
-                    nativeItems[i].data = new byte[Enumerable.ElementAt(transfers, i).ReadLen];
+                    nativeItems[i].data = new byte[transfers.ElementAt(i).ReadLen];
                 }
                 else
                 {
-                    nativeItems[i].data = Enumerable.ElementAt(transfers, i).Buffer;
+                    nativeItems[i].data = transfers.ElementAt(i).Buffer;
                 }
             }
 
@@ -206,11 +206,11 @@ namespace Fenbeno.RTBBLib
             // their old Buffer.
             if (Status == 0)
             {
-                for (int i = 0; i < Enumerable.Count(transfers); ++i)
+                for (int i = 0; i < transfers.Count(); ++i)
                 {
                     if (nativeItems[i].isRead)
                     {
-                        Enumerable.ElementAt(transfers, i).Buffer = nativeItems[i].data;
+                        transfers.ElementAt(i).Buffer = nativeItems[i].data;
                     }
                 }
             }

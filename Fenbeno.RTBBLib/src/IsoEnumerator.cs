@@ -115,9 +115,7 @@ namespace Fenbeno.RTBBLib
         {
             Fenbeno.RTBBLib.Wrapper.Isoboard iso = wrapperEnumerator.ConnectToIso(index);
 
-            // The cast to object forces a plain reference check for null, bypassing any ==
-            // operator the wrapper type defines.
-            if ((object)iso == null)
+            if (iso == null)
             {
                 return null;
             }
@@ -138,7 +136,7 @@ namespace Fenbeno.RTBBLib
         internal Bridgeboard ConnetToAsBridgeboard(int index)
         {
             Fenbeno.RTBBLib.Wrapper.Bridgeboard br = wrapperEnumerator.ConnectToIsoAsBridge(index);
-            if ((object)br == null)
+            if (br == null)
             {
                 return null;
             }
